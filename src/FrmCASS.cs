@@ -102,7 +102,7 @@ namespace DALVEDEX
                                 if (__Btn.InvokeRequired)
                                 {
                                     Do __Seng = new Do(__Btn.PerformClick);
-                                    Invoke(__Seng, null);
+                                    __Btn.Invoke(__Seng, null);
                                 }
                                 else
                                 {

@@ -108,7 +108,7 @@ namespace DALVEDEX
                                 //==对于winform的控件，如果设置它的background或者caption当前线程和控件创建线程不是同一个，会出错。
                                 //解决办法：使用Invoke对调用进行封送。
                                 Do dd = new Do(btn.PerformClick);
-                                Invoke(dd);
+                                btn.Invoke(dd);
                                 return;
                             }
                             btn.PerformClick();
