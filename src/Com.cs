@@ -70,6 +70,7 @@ namespace DALVEDEX
                     }
                 }
                 catch (Exception) {
+                    File.Delete(assemblyFileName + ".old");
                     File.Move(assemblyFileName, assemblyFileName + ".old");
                 }
             }
@@ -111,6 +112,16 @@ namespace DALVEDEX
             {
                 return null;
             }
+        }
+
+        public static int CompareVersion(string a, string b)
+        {
+            Version va, vb;
+            if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+            {
+                return va.CompareTo(vb);
+            }
+            return string.Compare(a, b);
         }
 
         public static string GetCaNameByType(string caType)

@@ -37,7 +37,7 @@ namespace DALVEDEX
             //获取远程版本信息
             Com.VersionDict = VersionDict = Com.GetLastVersionDictFromRemote();
             string version = (VersionDict != null && VersionDict.ContainsKey("version")) ? VersionDict["version"] : Version;
-            Version = string.Compare(version, Version) >= 0 ? version : Version;
+            Version = Com.CompareVersion(version, Version) >= 0 ? version : Version;
             //处理内嵌dll
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
         }
@@ -113,7 +113,7 @@ namespace DALVEDEX
                 {
                     version = VersionDict[ca.Id.ToLower()];
                 }
-                if (string.Compare(ca.Version, version) >= 0)
+                if (Com.CompareVersion(ca.Version, version) >= 0)
                 {
                     btn.Tag = ComponentFiles[i];
                     btn.Text = ca.Name;
@@ -132,7 +132,7 @@ namespace DALVEDEX
 
                 cdl.Add(ca.Id.ToLower());
                 //指定登录或签章
-                if ((string.Compare(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
+                if ((Com.CompareVersion(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
                 {
                     if (CaType.ToLower().Equals(ca.Id.ToLower()))
                     {

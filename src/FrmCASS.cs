@@ -34,7 +34,7 @@ namespace DALVEDEX
             }
             VersionDict = Com.VersionDict = Com.GetLastVersionDictFromRemote();
             string __sVersion = VersionDict != null && VersionDict.ContainsKey("version") ? VersionDict["version"] : Version;
-            Version = string.Compare(__sVersion, Version) >= 0 ? __sVersion : Version;
+            Version = Com.CompareVersion(__sVersion, Version) >= 0 ? __sVersion : Version;
         }
 
         private void FrmCASS_Load(object sender, EventArgs e)
@@ -73,7 +73,7 @@ namespace DALVEDEX
                     __sCaUp = VersionDict[__iCA.Id.ToLower()];
                 }
 
-                if(string.Compare(__iCA.Version, __sCaUp) >= 0)
+                if(Com.CompareVersion(__iCA.Version, __sCaUp) >= 0)
                 {
                     __Btn.Tag = ComponentFiles[i];
                     __Btn.Text = __iCA.Name;
@@ -89,7 +89,7 @@ namespace DALVEDEX
                 Controls.Add(__PicBox);
                 Controls.Add(__Btn);
                 __vIdList.Add(__iCA.Id.ToLower());
-                if(string.Compare(__iCA.Version, __sCaUp) >= 0 && !string.IsNullOrEmpty(CaType))
+                if(Com.CompareVersion(__iCA.Version, __sCaUp) >= 0 && !string.IsNullOrEmpty(CaType))
                 {
                     if (CaType.ToLower().Equals(__iCA.Id.ToLower()))
                     {

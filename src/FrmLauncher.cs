@@ -32,7 +32,7 @@ namespace DALVEDEX
             //获取远程版本信息
             Com.VersionDict = VersionDict = Com.GetLastVersionDictFromRemote();
             string version = (VersionDict != null && VersionDict.ContainsKey("version")) ? VersionDict["version"] : Version;
-            Version = string.Compare(version, Version) >= 0 ? version : Version;
+            Version = Com.CompareVersion(version, Version) >= 0 ? version : Version;
         }
 
         public delegate void Do();
@@ -79,7 +79,7 @@ namespace DALVEDEX
                 {
                     version = VersionDict[ca.Id.ToLower()];
                 }
-                if (string.Compare(ca.Version, version) >= 0)
+                if (Com.CompareVersion(ca.Version, version) >= 0)
                 {
                     btn.Tag = ComponentFiles[i];
                     btn.Text = ca.Name;
@@ -97,7 +97,7 @@ namespace DALVEDEX
 
                 cdl.Add(ca.Id.ToLower());
                 //指定登录或签章
-                if ((string.Compare(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
+                if ((Com.CompareVersion(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
                 {
                     if (CaType.ToLower().Equals(ca.Id.ToLower()))
                     {

@@ -29,7 +29,15 @@ namespace DALVEDEX
 
         Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
+            if (Ass == null)
+            {
+                return null;
+            }
             Stream stream = Ass.GetManifestResourceStream(string.Format("{0}.Libs.{1}.dll", Ass.GetName().Name, args.Name.Split(',')[0]));
+            if (stream == null)
+            {
+                return null;
+            }
 
             using (stream)
             {
@@ -129,7 +137,7 @@ namespace DALVEDEX
                 bool c2 = !string.IsNullOrEmpty(Arg.Params);
                 bool c3 = !string.IsNullOrEmpty(Arg.Up) || !string.IsNullOrEmpty(Arg.QNTokenUrl) && !string.IsNullOrEmpty(Arg.QNKey);
 
-                if (c1&&c2&&c3)
+                if (c1&&c2&&c3&&!string.IsNullOrEmpty(this.FilePath))
                 {
                     Count = CA.GetSealCount();
                     btn_up.Enabled = true;
@@ -369,6 +377,9 @@ namespace DALVEDEX
 
                                         System.Threading.ThreadStart start = new System.Threading.ThreadStart(() =>
                                         {
+                                            global::CA.Common.QNHelper.UpLoadProgressChanged -= new CA.Common.QNHelper.UpLoadProgressChangedEventHandler(upQN_prc);
+                                            global::CA.Common.QNHelper.UpLoadCompleted -= new CA.Common.QNHelper.UpLoadCompletedEventHandler(upQN_completed);
+                                            global::CA.Common.QNHelper.ErrorMsg -= new CA.Common.QNHelper.ErrorMsgEventHandler(ErrorMsg_btnOk_UpQN);
                                             global::CA.Common.QNHelper.UpLoadProgressChanged += new CA.Common.QNHelper.UpLoadProgressChangedEventHandler(upQN_prc);
                                             global::CA.Common.QNHelper.UpLoadCompleted += new CA.Common.QNHelper.UpLoadCompletedEventHandler(upQN_completed);
                                             global::CA.Common.QNHelper.ErrorMsg += new CA.Common.QNHelper.ErrorMsgEventHandler(ErrorMsg_btnOk_UpQN);

@@ -23,7 +23,7 @@ namespace DALVEDEX
                 System.IO.Directory.CreateDirectory(downPath);
             }
             string downFilePath = string.Format("{0}\\{1}.exe", downPath, P);
-            string downFileUrl = string.Format("{0}/{1}.exe", "http://updates.example", P);
+            string downFileUrl = string.Format("{0}/{1}.exe", "https://updates.example", P);
             if (System.IO.File.Exists(downFilePath + ".sxdl"))
             {
                 System.IO.File.Delete(downFilePath + ".sxdl");
@@ -38,6 +38,7 @@ namespace DALVEDEX
                 hh.DownFile(downFileUrl, downFilePath + ".sxdl", "DALVEDEX_UP_" + P, Guid.NewGuid().ToString());
             });
             System.Threading.Thread dt = new System.Threading.Thread(start);
+            dt.IsBackground = true;
             dt.Start();
         }
 
@@ -96,6 +97,7 @@ namespace DALVEDEX
 
         private void FrmUp_FormClosed(object sender, FormClosedEventArgs e)
         {
+            Application.Exit();
         }
     }
 }

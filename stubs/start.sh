@@ -24,7 +24,18 @@ grep -o '"[A-Za-z0-9]*" *: *"[0-9.][0-9.]*"' "$here/LastVersion.json" | tr -d '"
   [ "$id" = version ] || ln -sfn "$PWD/c:\\dalvedex\\up\\${id}_${version}.exe" "/dalvedex/up/${id}_${version}.exe"
 done
 
-mono "$server" "$port" "$here" &
+# the update server is https: StubServer answers CONNECT with a certificate for updates.example,
+# made here and trusted only by this start's Mono (its user store in ./work/config)
+export XDG_CONFIG_HOME=$PWD/config
+if [ ! -f updates.pfx ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=updates.example \
+    -addext subjectAltName=DNS:updates.example -keyout updates.key -out updates.crt 2>/dev/null
+  openssl pkcs12 -export -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 \
+    -inkey updates.key -in updates.crt -out updates.pfx
+  cert-sync --quiet --user updates.crt
+fi
+
+mono "$server" "$port" "$here" "$PWD/updates.pfx" &
 pid=$!
 trap 'kill $pid' EXIT
 sleep 1

@@ -133,6 +133,9 @@ namespace DALVEDEX.Tests
                 ViaProxy(server, () => dict = Com.GetLastVersionDictFromRemote());
                 Assert.Equal("1.0.1", dict["version"]);
                 Assert.Equal("1.0.2", dict["stubca"]);
+                //版本逐段按数字比较
+                Assert.True(Com.CompareVersion("1.0.10", dict["stubca"]) > 0);
+                Assert.True(Com.CompareVersion("1.0.1", dict["version"]) == 0);
             }
         }
 

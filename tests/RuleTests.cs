@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using CA.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -42,6 +44,14 @@ namespace DALVEDEX.Tests
             Assert.Equal(2, files.Count);
             Assert.Equal("stubca", Com.GetCAObjInOneDLL(files.Single(f => f.EndsWith("StubCA.dll"))).Id);
             Assert.Null(Com.GetCAObjInOneDLL(files.Single(f => f.EndsWith("CA.Common.dll"))));
+
+            //插件未内嵌的程序集（如中文界面的附属资源程序集）交还运行时去找
+            FrmMain main = (FrmMain)FormatterServices.GetUninitializedObject(typeof(FrmMain));
+            MethodInfo resolve = typeof(FrmMain).GetMethod("CurrentDomain_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Instance);
+            ResolveEventArgs satellite = new ResolveEventArgs("System.Windows.Forms.resources, Culture=zh-CN");
+            Assert.Null(resolve.Invoke(main, new object[] { null, satellite }));
+            typeof(FrmMain).GetField("Ass", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, typeof(StubCA.CA).Assembly);
+            Assert.Null(resolve.Invoke(main, new object[] { null, satellite }));
         }
 
         [Fact]

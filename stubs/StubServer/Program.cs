@@ -1,6 +1,8 @@
 // 替身：代替 URL 所指的页面服务器、版本服务器 (LastVersion.json)、更新服务器、七牛上传服务器，
 // 以及厂商的安装程序。不论请求哪个主机，都按路径应答：
-//   StubServer.exe <端口> <目录>   GET 目录下的文件；/uptoken 发上传凭证；<id>_<version>.exe 下载本程序；
+//   StubServer.exe <端口> <目录> <pfx>
+//                                  是代理：请求转给端口+1 的 HttpListener，CONNECT（https 的更新服务器）先以 pfx 的证书应答 TLS；
+//                                  GET 目录下的文件；/uptoken 发上传凭证；<id>_<version>.exe 下载本程序；
 //                                  POST /up 普通提交，/ 七牛表单上传，/qnup 七牛后提交，/login、/sign 验证签名
 //   StubServer.exe <URL>           作为安装程序：记下 installed 与 URL 后退出
 using System;
@@ -8,10 +10,14 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using CA.Common;
 using Newtonsoft.Json;
@@ -37,8 +43,23 @@ namespace StubServer
             Folder = args[1];
             Directory.CreateDirectory(Store);
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://*:" + args[0] + "/");
+            int port = int.Parse(args[0]);
+            listener.Prefixes.Add("http://*:" + (port + 1) + "/");
             listener.Start();
+            X509Certificate2 cert = new X509Certificate2(args[2]);
+            TcpListener front = new TcpListener(IPAddress.Any, port);
+            front.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = front.AcceptTcpClient();
+                    new Thread(() =>
+                    {
+                        try { Relay(client, port + 1, cert); } catch (Exception ex) { Console.WriteLine(ex.Message); }
+                    }) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
             Console.WriteLine("StubServer listening on port " + args[0]);
             while (true)
             {
@@ -117,6 +138,45 @@ namespace StubServer
                 {
                     Answer(ctx, 200, Verify(form));
                 }
+            }
+        }
+
+        private static void Relay(TcpClient client, int port, X509Certificate2 cert)
+        {
+            using (client)
+            using (TcpClient inner = new TcpClient("127.0.0.1", port))
+            {
+                Stream from = client.GetStream();
+                Stream to = inner.GetStream();
+                string head = "";
+                while (!head.EndsWith("\r\n\r\n"))
+                {
+                    int b = from.ReadByte();
+                    if (b < 0)
+                    {
+                        return;
+                    }
+                    head += (char)b;
+                }
+                if (head.StartsWith("CONNECT "))
+                {
+                    Console.WriteLine(head.Substring(0, head.IndexOf('\r')));
+                    byte[] ok = Latin1.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                    from.Write(ok, 0, ok.Length);
+                    SslStream ssl = new SslStream(from);
+                    ssl.AuthenticateAsServer(cert);
+                    from = ssl;
+                }
+                else
+                {
+                    to.Write(Latin1.GetBytes(head), 0, head.Length);
+                }
+                new Thread(() =>
+                {
+                    try { to.CopyTo(from); } catch { }
+                    client.Close();
+                }) { IsBackground = true }.Start();
+                try { from.CopyTo(to); } catch { }
             }
         }
 
