@@ -15,7 +15,7 @@ namespace DALVEDEX
 
         public static Dictionary<string, string> VersionDict = new Dictionary<string, string>();
 
-        private static Dictionary<string, string> ___Type___ = new Dictionary<string,string>{
+        private static Dictionary<string, string> CaNameDict = new Dictionary<string,string>{
             {"szca", "深圳CA签章软件"}
             ,{"fjca", "福建CA签章软件"}
             ,{"hnca", "湖南CA签章软件"}
@@ -127,9 +127,9 @@ namespace DALVEDEX
         public static string GetCaNameByType(string caType)
         {
             string result = "";
-            if (___Type___.ContainsKey(caType))
+            if (CaNameDict.ContainsKey(caType))
             {
-                result = ___Type___[caType];
+                result = CaNameDict[caType];
             }
             return result;
         }
