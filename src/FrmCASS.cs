@@ -22,111 +22,107 @@ namespace DALVEDEX
         {
             InitializeComponent();
             sArg = arg;
-            string _Arg = arg.Replace("sxcass://", "").Replace("/", "");
-            string[] __Args = _Arg.Split("?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-            Arg = __Args[0];
-            if (__Args.Length > 1)
+            string a = arg.Replace("sxcass://", "").Replace("/", "");
+            string[] args = a.Split("?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            Arg = args[0];
+            if (args.Length > 1)
             {
-                string[] __p = __Args[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                if (__p.Length > 0) { Version = __p[0]; }
+                string[] p = args[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                if (p.Length > 0) { Version = p[0]; }
                 //获取指定的证书类型
-                if (__p.Length > 1) { CaType = __p[1]; }
+                if (p.Length > 1) { CaType = p[1]; }
             }
             VersionDict = Com.VersionDict = Com.GetLastVersionDictFromRemote();
-            string __sVersion = VersionDict != null && VersionDict.ContainsKey("version") ? VersionDict["version"] : Version;
-            Version = Com.CompareVersion(__sVersion, Version) >= 0 ? __sVersion : Version;
+            string version = VersionDict != null && VersionDict.ContainsKey("version") ? VersionDict["version"] : Version;
+            Version = Com.CompareVersion(version, Version) >= 0 ? version : Version;
         }
 
         private void FrmCASS_Load(object sender, EventArgs e)
         {
             ComponentFiles = Com.GetComponentFiles(Application.StartupPath + "\\Plugins");
-            ICAInterface __iCA;
-            int __iCount = ComponentFiles.Count;
-            this.Height = 80 * __iCount + 50;
-            var __vIdList = new System.Collections.Generic.List<string>();
-            int __iPos = -1;
-            for (int i = 0; i < __iCount; i++)
+            ICAInterface ca;
+            int cnt = ComponentFiles.Count;
+            this.Height = 80 * cnt + 50;
+            var idList = new System.Collections.Generic.List<string>();
+            int y = -1;
+            for (int i = 0; i < cnt; i++)
             {
-                __iCA = Com.GetCAObjInOneDLL(ComponentFiles[i]);
-                if (null == __iCA || !__iCA.SupportLO)
+                ca = Com.GetCAObjInOneDLL(ComponentFiles[i]);
+                if (null == ca || !ca.SupportLO)
                 {
                     this.Height -= 80;
                     continue;
                 }
-                __iPos++;
-                PictureBox __PicBox = new PictureBox();
-                __PicBox.Image = __iCA.Icon;
-                __PicBox.Width = 200;
-                __PicBox.Height = 65;
-                __PicBox.Left = 15;
-                __PicBox.Top = 15 * (__iPos + 1) + (__iPos * 65);
+                y++;
+                PictureBox pb = new PictureBox();
+                pb.Image = ca.Icon;
+                pb.Width = 200;
+                pb.Height = 65;
+                pb.Left = 15;
+                pb.Top = 15 * (y + 1) + (y * 65);
 
-                Button __Btn = new Button();
-                __Btn.Width = 130;
-                __Btn.Height = 50;
-                __Btn.Left = 235;
-                __Btn.Top = 15 * (__iPos + 1) + (__iPos * 65) + 7;
-                __Btn.Cursor = Cursors.Hand;
-                string __sCaUp = Version;
-                if (VersionDict != null && VersionDict.ContainsKey(__iCA.Id.ToLower()))
+                Button btn = new Button();
+                btn.Width = 130;
+                btn.Height = 50;
+                btn.Left = 235;
+                btn.Top = 15 * (y + 1) + (y * 65) + 7;
+                btn.Cursor = Cursors.Hand;
+                string version = Version;
+                if (VersionDict != null && VersionDict.ContainsKey(ca.Id.ToLower()))
                 {
-                    __sCaUp = VersionDict[__iCA.Id.ToLower()];
+                    version = VersionDict[ca.Id.ToLower()];
                 }
 
-                if(Com.CompareVersion(__iCA.Version, __sCaUp) >= 0)
+                if(Com.CompareVersion(ca.Version, version) >= 0)
                 {
-                    __Btn.Tag = ComponentFiles[i];
-                    __Btn.Text = __iCA.Name;
-                    __Btn.Click += new EventHandler(btn_Click);
+                    btn.Tag = ComponentFiles[i];
+                    btn.Text = ca.Name;
+                    btn.Click += new EventHandler(btn_Click);
                 }
                 else
                 {
-                    __Btn.Tag = string.Format("{0}_{1}", __iCA.Id, __sCaUp);
-                    __Btn.Text = "更新版本";
-                    __Btn.ForeColor = Color.Red;
-                    __Btn.Click += new EventHandler(btn_update_Click);
+                    btn.Tag = string.Format("{0}_{1}", ca.Id, version);
+                    btn.Text = "更新版本";
+                    btn.ForeColor = Color.Red;
+                    btn.Click += new EventHandler(btn_update_Click);
                 }
-                Controls.Add(__PicBox);
-                Controls.Add(__Btn);
-                __vIdList.Add(__iCA.Id.ToLower());
-                if(Com.CompareVersion(__iCA.Version, __sCaUp) >= 0 && !string.IsNullOrEmpty(CaType))
+                Controls.Add(pb);
+                Controls.Add(btn);
+                idList.Add(ca.Id.ToLower());
+                if(Com.CompareVersion(ca.Version, version) >= 0 && !string.IsNullOrEmpty(CaType))
                 {
-                    if (CaType.ToLower().Equals(__iCA.Id.ToLower()))
+                    if (CaType.ToLower().Equals(ca.Id.ToLower()))
                     {
                         //调用签名软件
-                        ThreadStart __ts1 = null;
-                        if (null == __ts1)
+                        ThreadStart job = new ThreadStart(() =>
                         {
-                            __ts1 = new ThreadStart(() =>
+                            if (btn.InvokeRequired)
                             {
-                                if (__Btn.InvokeRequired)
-                                {
-                                    Do __Seng = new Do(__Btn.PerformClick);
-                                    __Btn.Invoke(__Seng, null);
-                                }
-                                else
-                                {
-                                    __Btn.PerformClick();
-                                }
-                            });
-                        }
-                        var __t1 = new Thread(__ts1);
-                        __t1.Start();
+                                Do dd = new Do(btn.PerformClick);
+                                btn.Invoke(dd, null);
+                            }
+                            else
+                            {
+                                btn.PerformClick();
+                            }
+                        });
+                        var t = new Thread(job);
+                        t.Start();
                         break;
                     }
                     else
                     {
-                        __Btn.Enabled = false;
+                        btn.Enabled = false;
                     }
                 }
             }
 
             //若指定的类型未安装，提示安装
-            if (!string.IsNullOrEmpty(CaType) && !__vIdList.Exists(t => t == CaType.ToLower()))
+            if (!string.IsNullOrEmpty(CaType) && !idList.Exists(t => t == CaType.ToLower()))
             {
-                string __sCaName = Com.GetCaNameByType(CaType);
+                string name = Com.GetCaNameByType(CaType);
                 MessageBox.Show("未安装指定的签章软件，请到http://ca.example/?"
-                    + CaType + "下载 " + __sCaName + "。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    + CaType + "下载 " + name + "。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 Application.Exit();
             }
         }
@@ -139,9 +135,9 @@ namespace DALVEDEX
                     (ctl as Button).Enabled = false;
                 }
             }
-            string __Tag = ((Button)sender).Tag.ToString();
-            FrmUp __FrmMain = new FrmUp(__Tag, sArg);
-            __FrmMain.Show();
+            string arg = ((Button)sender).Tag.ToString();
+            FrmUp f = new FrmUp(arg, sArg);
+            f.Show();
             this.Hide();
         }
         private void btn_Click(object sender, EventArgs e)
@@ -155,12 +151,12 @@ namespace DALVEDEX
                         (ctl as Button).Enabled = false;
                     }
                 }
-                string __Tag = ((Button)sender).Tag.ToString();
-                SSArg __Arg = new SSArg();
-                __Arg.GetArg(Arg);
-                FrmCASSMain __FrmMain = new FrmCASSMain(__Tag, __Arg);
+                string plugin = ((Button)sender).Tag.ToString();
+                SSArg a = new SSArg();
+                a.GetArg(Arg);
+                FrmCASSMain f = new FrmCASSMain(plugin, a);
                 this.Hide();
-                __FrmMain.Show();
+                f.Show();
             }
             catch(Exception ex)
             {
