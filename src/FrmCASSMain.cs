@@ -48,16 +48,13 @@ namespace DALVEDEX
                 CA.LO_Init();
                 Text = string.Format("{0}  (版本:{1})", CA.Name,CA.Version);
                 btn_up.Enabled = false;
-                ThreadStart ts1 = null;
-                if (null == ts1) {
-                    ts1 = new ThreadStart(() => {
-                        HttpHelper __hr = new HttpHelper();
-                        __hr.HttpRequestBefore += new HttpHelper.HttpRequestBeforeEventHandler(hrg_before);
-                        __hr.HttpRequestCompleted += new HttpHelper.HttpRequestCompletedEventHandler(hrg_completed);
-                        __hr.ErrorMsg += new HttpHelper.ErrorMsgEventHandler(ErrorMsg);
-                        __hr.Get(Arg.Url, string.Format("{0}_{1}", CA.Id, CA.Version), System.Guid.NewGuid().ToString());
-                    });
-                }
+                ThreadStart ts1 = new ThreadStart(() => {
+                    HttpHelper hh = new HttpHelper();
+                    hh.HttpRequestBefore += new HttpHelper.HttpRequestBeforeEventHandler(hrg_before);
+                    hh.HttpRequestCompleted += new HttpHelper.HttpRequestCompletedEventHandler(hrg_completed);
+                    hh.ErrorMsg += new HttpHelper.ErrorMsgEventHandler(ErrorMsg);
+                    hh.Get(Arg.Url, string.Format("{0}_{1}", CA.Id, CA.Version), System.Guid.NewGuid().ToString());
+                });
                 var t1 = new Thread(ts1);
                 t1.Start();
             }
@@ -77,33 +74,29 @@ namespace DALVEDEX
                 {
                     btn_up.Enabled = false;
                     labelTip.Text = "正在签名";
-                    string __SignData = CA.LO_Sign(UnSignText);
-                    string __CertData = CA.LO_GetCertData();
-                    Dictionary<string, string> __VT = CA.LO_GetSignInfo();
-                    Dictionary<string, string> __nv = new Dictionary<string, string>();
-                    __nv.Add("Id", Arg.Id);
-                    __nv.Add("SignData", __SignData);
-                    __nv.Add("CertData", __CertData);
-                    __nv.Add("p", Arg.Params);
-                    __nv.Add("caType", CA.Id.ToLower());
-                    __nv.Add("Version", CA.Version);
-                    __nv.Add("Other", Common.GetClientInfo());
-                    foreach (KeyValuePair<string, string> form in __VT)
+                    string signData = CA.LO_Sign(UnSignText);
+                    string certData = CA.LO_GetCertData();
+                    Dictionary<string, string> signInfo = CA.LO_GetSignInfo();
+                    Dictionary<string, string> dict = new Dictionary<string, string>();
+                    dict.Add("Id", Arg.Id);
+                    dict.Add("SignData", signData);
+                    dict.Add("CertData", certData);
+                    dict.Add("p", Arg.Params);
+                    dict.Add("caType", CA.Id.ToLower());
+                    dict.Add("Version", CA.Version);
+                    dict.Add("Other", Common.GetClientInfo());
+                    foreach (KeyValuePair<string, string> form in signInfo)
                     {
-                        __nv.Add(form.Key, form.Value);
+                        dict.Add(form.Key, form.Value);
                     }
-                    __nv.Add("caExtra", JsonConvert.SerializeObject(__VT));
-                    ThreadStart ts1 = null;
-                    if (null == ts1)
-                    {
-                        ts1 = new ThreadStart(() => {
-                            HttpHelper __hr = new HttpHelper();
-                            __hr.HttpRequestBefore += new HttpHelper.HttpRequestBeforeEventHandler(hrp_before);
-                            __hr.HttpRequestCompleted += new HttpHelper.HttpRequestCompletedEventHandler(hrp_completed);
-                            __hr.ErrorMsg += new HttpHelper.ErrorMsgEventHandler(ErrorMsg);
-                            __hr.Post(Arg.Up, __nv, string.Format("{0}_{1}", CA.Id, CA.Version), System.Guid.NewGuid().ToString());
-                        });
-                    }
+                    dict.Add("caExtra", JsonConvert.SerializeObject(signInfo));
+                    ThreadStart ts1 = new ThreadStart(() => {
+                        HttpHelper hh = new HttpHelper();
+                        hh.HttpRequestBefore += new HttpHelper.HttpRequestBeforeEventHandler(hrp_before);
+                        hh.HttpRequestCompleted += new HttpHelper.HttpRequestCompletedEventHandler(hrp_completed);
+                        hh.ErrorMsg += new HttpHelper.ErrorMsgEventHandler(ErrorMsg);
+                        hh.Post(Arg.Up, dict, string.Format("{0}_{1}", CA.Id, CA.Version), System.Guid.NewGuid().ToString());
+                    });
                     var t1 = new Thread(ts1);
                     t1.Start();
                 }
