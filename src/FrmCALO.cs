@@ -53,14 +53,11 @@ namespace DALVEDEX
             {
                 return null;
             }
-            try {
+            using (stream)
+            {
                 var assemblyData = new byte[stream.Length];
                 stream.Read(assemblyData, 0, (int)stream.Length);
                 return Assembly.Load(assemblyData);
-            } finally {
-                if (stream != null) {
-                    stream.Dispose();
-                }
             }
         }
 
@@ -82,7 +79,7 @@ namespace DALVEDEX
             ICA.ICAInterface ca;
             int cnt = ComponentFiles.Count;
             Height = 80 * cnt + 50;
-            List<string> cdl = new List<string>();
+            List<string> idList = new List<string>();
             int y = -1;
             for (int i = 0; i < cnt; i++)
             {
@@ -130,7 +127,7 @@ namespace DALVEDEX
                 Controls.Add(pb);
                 Controls.Add(btn);
 
-                cdl.Add(ca.Id.ToLower());
+                idList.Add(ca.Id.ToLower());
                 //指定登录或签章
                 if ((Com.CompareVersion(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
                 {
@@ -158,7 +155,7 @@ namespace DALVEDEX
                 }
             }
 
-            if (!String.IsNullOrEmpty(CaType) && !cdl.Exists(t => t == CaType.ToLower()))
+            if (!String.IsNullOrEmpty(CaType) && !idList.Exists(t => t == CaType.ToLower()))
             {
                 string name = Com.GetCaNameByType(CaType);
                 MessageBox.Show("未安装指定的签章软件，请到http://ca.example/?" + CaType + "下载 " + name + "。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -193,12 +190,12 @@ namespace DALVEDEX
                     }
                 }
 
-                string ccType = (sender as Button).Tag.ToString();
+                string plugin = (sender as Button).Tag.ToString();
                 LOArg a = new LOArg();
                 a.GetArg(Arg);
 
                 Hide();
-                Ass = Assembly.LoadFrom(ccType);
+                Ass = Assembly.LoadFrom(plugin);
                 CA = Ass.CreateInstance(string.Format(@"{0}.CA", Ass.GetName().Name)) as ICA.ICAInterface;
                 CA.LO_Init();
                 //==开始登录

@@ -49,7 +49,7 @@ namespace DALVEDEX
             ICA.ICAInterface ca;
             int cnt = ComponentFiles.Count;
             Height = 80 * cnt + 50;
-            List<string> cdl = new List<string>();
+            List<string> idList = new List<string>();
             for (int i = 0; i < cnt; i++)
             {
                 ca = Com.GetCAObjInOneDLL(ComponentFiles[i]);
@@ -95,7 +95,7 @@ namespace DALVEDEX
                 Controls.Add(pb);
                 Controls.Add(btn);
 
-                cdl.Add(ca.Id.ToLower());
+                idList.Add(ca.Id.ToLower());
                 //指定登录或签章
                 if ((Com.CompareVersion(ca.Version, version) >= 0) && !string.IsNullOrEmpty(CaType))
                 {
@@ -121,7 +121,7 @@ namespace DALVEDEX
                     btn.Enabled = false;
                 }
             }
-            if (!string.IsNullOrEmpty(CaType) && !cdl.Exists(t => t == CaType.ToLower()))
+            if (!string.IsNullOrEmpty(CaType) && !idList.Exists(t => t == CaType.ToLower()))
             {
                 string name = Com.GetCaNameByType(CaType);
                 MessageBox.Show("未安装指定的签章软件，请到http://ca.example/?" + CaType + "下载 " + name + "。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -156,10 +156,10 @@ namespace DALVEDEX
                     }
                 }
 
-                string ccType = (sender as Button).Tag.ToString();
+                string plugin = (sender as Button).Tag.ToString();
                 Arg a = new Arg();
                 a.GetArg(Arg);
-                FrmMain f = new FrmMain(ccType, a);
+                FrmMain f = new FrmMain(plugin, a);
                 this.Hide();
                 f.Show();
             }
