@@ -108,7 +108,7 @@ namespace DALVEDEX
             }
             else
             {
-                labelTip.Text = string.Format("正在下载: {0}%", (int)((double)value / (double)max * 100));
+                labelTip.Text = string.Format("正在下载: {0}%", (int)((double)value / max * 100));
             }
         }
 
@@ -133,11 +133,11 @@ namespace DALVEDEX
 
                 string verCAList = Com.VersionDict != null && Com.VersionDict.ContainsKey("discas") ? Com.VersionDict["discas"] : "";
 
-                bool c1 = !verCAList.Contains(CA.Id.ToLower());
-                bool c2 = !string.IsNullOrEmpty(Arg.Params);
-                bool c3 = !string.IsNullOrEmpty(Arg.Up) || !string.IsNullOrEmpty(Arg.QNTokenUrl) && !string.IsNullOrEmpty(Arg.QNKey);
+                bool caEnabled = !verCAList.Contains(CA.Id.ToLower());
+                bool hasParams = !string.IsNullOrEmpty(Arg.Params);
+                bool hasSubmitTarget = !string.IsNullOrEmpty(Arg.Up) || !string.IsNullOrEmpty(Arg.QNTokenUrl) && !string.IsNullOrEmpty(Arg.QNKey);
 
-                if (c1&&c2&&c3&&!string.IsNullOrEmpty(this.FilePath))
+                if (caEnabled&&hasParams&&hasSubmitTarget&&!string.IsNullOrEmpty(this.FilePath))
                 {
                     Count = CA.GetSealCount();
                     btn_up.Enabled = true;
@@ -172,7 +172,7 @@ namespace DALVEDEX
             }
             else
             {
-                labelTip.Text = string.Format("正在提交: {0}%", (int)((double)value / (double)max * 100));
+                labelTip.Text = string.Format("正在提交: {0}%", (int)((double)value / max * 100));
             }
         }
 
