@@ -5,25 +5,25 @@ namespace DALVEDEX
 {
     public partial class FrmUp : Form
     {
-        private string P;
+        private string Installer;
         private string SArg;
 
-        public FrmUp(string p, string sArg)
+        public FrmUp(string installer, string sArg)
         {
             InitializeComponent();
-            this.P = p;
+            this.Installer = installer;
             this.SArg = sArg;
         }
         private void FrmUp_Load(object sender, EventArgs e)
         {
-            label_tips.Text = string.Format("正在下载更新：{0}", P);
+            label_tips.Text = string.Format("正在下载更新：{0}", Installer);
             string downPath = @"c:\dalvedex\up";
             if (!System.IO.Directory.Exists(downPath))
             {
                 System.IO.Directory.CreateDirectory(downPath);
             }
-            string downFilePath = string.Format("{0}\\{1}.exe", downPath, P);
-            string downFileUrl = string.Format("{0}/{1}.exe", "https://updates.example", P);
+            string downFilePath = string.Format("{0}\\{1}.exe", downPath, Installer);
+            string downFileUrl = string.Format("{0}/{1}.exe", "https://updates.example", Installer);
             if (System.IO.File.Exists(downFilePath + ".sxdl"))
             {
                 System.IO.File.Delete(downFilePath + ".sxdl");
@@ -35,7 +35,7 @@ namespace DALVEDEX
                 hh.DownLoadCompleted += new CA.Common.HttpHelper.DownLoadCompletedEventHandler(dn_completed);
                 hh.DownLoadProgressChanged += new CA.Common.HttpHelper.DownLoadProgressChangedEventHandler(dn_prc);
                 hh.ErrorMsg += new CA.Common.HttpHelper.ErrorMsgEventHandler(ErrorMsg);
-                hh.DownFile(downFileUrl, downFilePath + ".sxdl", "DALVEDEX_UP_" + P, Guid.NewGuid().ToString());
+                hh.DownFile(downFileUrl, downFilePath + ".sxdl", "DALVEDEX_UP_" + Installer, Guid.NewGuid().ToString());
             });
             System.Threading.Thread dt = new System.Threading.Thread(start);
             dt.IsBackground = true;
@@ -63,7 +63,7 @@ namespace DALVEDEX
             }
             else
             {
-                label_tips.Text = string.Format("下载完成：{0}", P);
+                label_tips.Text = string.Format("下载完成：{0}", Installer);
                 
                 string filePath = downFilePath.Replace(".sxdl", "");
                 if (System.IO.File.Exists(filePath))
