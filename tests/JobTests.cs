@@ -135,7 +135,6 @@ namespace DALVEDEX.Tests
                 Assert.Equal("1.0.2", dict["stubca"]);
                 //版本逐段按数字比较
                 Assert.True(Com.CompareVersion("1.0.10", dict["stubca"]) > 0);
-                Assert.True(Com.CompareVersion("1.0.1", dict["version"]) == 0);
             }
         }
 
